@@ -349,6 +349,7 @@ namespace LorneNor
         /// </summary>
         public void OnServerShuttingDown()
         {
+            this.ConnectedState = false;
         }
         #endregion
 

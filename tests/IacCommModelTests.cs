@@ -56,5 +56,9 @@ public class IacCommModelTests
         model.ConnectedState = true;
         model.OnDeviceDisconnected(GsiInstruments.Audit);
         Assert.False(model.ConnectedState);
+
+        model.ConnectedState = true;
+        model.OnServerShuttingDown();
+        Assert.False(model.ConnectedState);
     }
 }
