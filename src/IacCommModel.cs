@@ -133,6 +133,8 @@ namespace LorneNor
             set { this.xmlDataString = value; this.xmlDataStringLength = 
                 this.xmlDataString.Length; 
                     this.OnPropertyChanged("XmlDataString"); 
+                    this.OnPropertyChanged("XmlDataStringLength");
+                    this.OnPropertyChanged("XmlDataStringLengthAsString");
             }
         }
 
@@ -155,6 +157,9 @@ namespace LorneNor
             // A new id on every connect, so ClientGUID and the callback pipe address change each
             // time.
             clientId = Guid.NewGuid();
+            // A connect that did not end in a disconnect leaves the last host and factory open.
+            if (clientHost != null) clientHost.Abort();
+            if (factory != null) factory.Abort();
             clientHost = new ServiceHost(this);
 
             binding = new NetNamedPipeBinding();
@@ -202,6 +207,7 @@ namespace LorneNor
             }
 
             clientHost.Close();
+            factory.Close();
             this.ConnectedState = false;
         }
 

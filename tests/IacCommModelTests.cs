@@ -39,7 +39,7 @@ public class IacCommModelTests
         Assert.Equal("<session/>", model.XmlDataString);
         Assert.Equal(10, model.XmlDataStringLength);
         Assert.Equal("10", model.XmlDataStringLengthAsString);
-        Assert.Equal(new[] { "XmlDataString" }, changed);
+        Assert.Equal(new[] { "XmlDataString", "XmlDataStringLength", "XmlDataStringLengthAsString" }, changed);
 
         model.OnClearCommandExecute();
         Assert.Equal("", model.XmlDataString);
