@@ -17,7 +17,6 @@ namespace LorneNor
         
         #region Fields
         
-        private PropertyChangedEventHandler propertyChanged;
         private string iacCommModelVersion;
 
         private string xmlDataString;
@@ -39,38 +38,7 @@ namespace LorneNor
         /// <summary>
         /// Implementation of PropertyChanged event.
         /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            // Lock-free subscribe. Delegates are immutable, so Combine builds a new list;
-            // CompareExchange stores it only if no other thread changed the field meanwhile,
-            // otherwise the loop retries with the newer list.
-            add
-            {
-                PropertyChangedEventHandler handler = this.propertyChanged;
-                PropertyChangedEventHandler oldHandler;
-                do
-                {
-                    oldHandler = handler;
-                    PropertyChangedEventHandler newHandler =
-                      (PropertyChangedEventHandler)Delegate.Combine(oldHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChanged, newHandler, oldHandler);
-                }
-                while (handler != oldHandler);
-            }
-            // Same retry loop as add, so a concurrent add and remove cannot overwrite each other.
-            remove
-            {
-                PropertyChangedEventHandler handler = this.propertyChanged;
-                PropertyChangedEventHandler oldHandler;
-                do
-                {
-                    oldHandler = handler;
-                    PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)Delegate.Remove(oldHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChanged, newHandler, oldHandler);
-                }
-                while (handler != oldHandler);
-            }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
         #endregion Events
         
         #region Constructor
@@ -419,9 +387,9 @@ namespace LorneNor
         private void OnPropertyChanged(string info)
         {
             // Does nothing when there are no subscribers.
-            if (this.propertyChanged != null)
+            if (this.PropertyChanged != null)
             {
-                this.propertyChanged(this, new PropertyChangedEventArgs(info));
+                this.PropertyChanged(this, new PropertyChangedEventArgs(info));
             }
         }
         #endregion Private Methods
