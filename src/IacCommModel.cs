@@ -266,7 +266,7 @@ namespace LorneNor
         }
         #endregion Private Methods
         
-        #region IInstrumentServiceCallbacks Members
+        #region IInstrumentPublicInterfaceCallbacks Members
 
 
         /// <summary>
